@@ -5,7 +5,7 @@ using System.Drawing;
 
 namespace TKTest
 {
-    class Scene3D
+    class Scene3D : IScene
     {
         private int m_w, m_h;
         private double m_angle = Math.PI / 4;
@@ -39,10 +39,10 @@ namespace TKTest
         {
             GL.ClearColor(Color.Black);
             GL.Enable(EnableCap.DepthTest);
-            GL.EnableClientState(EnableCap.CullFace);
+            GL.Enable(EnableCap.CullFace);
             GL.Enable(EnableCap.Blend);
             GL.BlendFunc(BlendingFactorSrc.SrcAlpha, BlendingFactorDest.OneMinusSrcAlpha);
-            GL.EnableClientState(EnableCap.AlphaTest);
+            GL.Enable(EnableCap.AlphaTest);
             GL.DepthFunc(DepthFunction.Less);
             GL.ClearDepth(1);	// Set background depth to farthest
 
@@ -124,7 +124,7 @@ namespace TKTest
             m_mouseLeftPressed = m_mouseRightPressed = false;
         }
 
-        private void ProcessMouseMove(KButtons _btns, int _x0, int _y0, int _dx, int _dy)
+        public void ProcessMouseMove(KButtons _btns, int _x0, int _y0, int _dx, int _dy)
         {
             double hx, hy;
             // Right drag turns the view by an angle scaled to the field of view, so a full-height
@@ -160,7 +160,7 @@ namespace TKTest
             // recently drawn view.
             GL.GetFloat(GetPName.ProjectionMatrix, out Proj);
             GL.GetFloat(GetPName.ModelviewMatrix, out MV);
-            Matrix4 m = Matrix4.Mult(Proj, MV);
+            Matrix4 m = Matrix4.Mult(MV, Proj);
             m.Invert();
             // Unprojects a point at NDC depth 0; dividing by W below gives its world position, and
             // the ray runs from the camera through it.
@@ -205,7 +205,7 @@ namespace TKTest
         public void Render()
         {
             GL.MatrixMode(MatrixMode.Modelview);
-            GL.LoadMatrix(ref Matrix4.Identity);
+            GL.LoadIdentity();
             // The light position is set under an identity modelview, so it stays fixed relative to
             // the eye, not the scene.
             GL.Light(LightName.Light0, LightParameter.Position, new float[] { 2.0f, 3.0f, -10.0f });
