@@ -41,6 +41,7 @@ namespace TKTest
             {
                 _view.MakeCurrent();
                 _scene.InitView(_view.Width, _view.Height);
+                // Resizes only once the view has its context
                 _view.Resize += (s2, e2) =>
                 {
                     _view.MakeCurrent();
