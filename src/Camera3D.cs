@@ -73,7 +73,7 @@ namespace TKTest
             Vector3 yrt = Vector3.Cross(xrt, nrm);
             // Basis order: 0 is the view direction, 1 the side vector, 2 the up vector passed to
             // LookAt.
-            m_basis = new Vector3[] { nrm, yrt, xrt };
+            m_basis = new Vector3[] { nrm, xrt, yrt };
             SetView();
         }
 

@@ -208,7 +208,7 @@ namespace TKTest
             GL.LoadIdentity();
             // The light position is set under an identity modelview, so it stays fixed relative to
             // the eye, not the scene.
-            GL.Light(LightName.Light0, LightParameter.Position, new float[] { 2.0f, 3.0f, -10.0f });
+            GL.Light(LightName.Light0, LightParameter.Position, new float[] { 2.0f, 3.0f, -10.0f, 1.0f });
             Matrix4 m = m_cam.GetMatrix();
             GL.LoadMatrix(ref m);
             DrawMesh();
@@ -219,7 +219,7 @@ namespace TKTest
         // Light0 - main scene
         private void SetLight()
         {
-            GL.Light(LightName.Light0, LightParameter.Position, new float[] { 2.0f, 3.0f, -10 });
+            GL.Light(LightName.Light0, LightParameter.Position, new float[] { 2.0f, 3.0f, -10, 1 });
             GL.Light(LightName.Light0, LightParameter.Ambient, new float[] { 0.3f, 0.3f, 0.3f, 0.2f });
             GL.Light(LightName.Light0, LightParameter.Diffuse, new float[] { 1, 1, 1, 0.2f });
             GL.Light(LightName.Light0, LightParameter.Specular, new float[] { 1, 1, 1, 0.2f });

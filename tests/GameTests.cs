@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Linq;
 using OpenTK;
+using OpenTK.Graphics.OpenGL;
 using Xunit;
 
 namespace TKTest.Tests
@@ -51,6 +52,42 @@ namespace TKTest.Tests
             MyVertex after = game.GetBuffer(Vector3.Zero, s_dir, 1, out nq, out nt)[0];
             Assert.True(before.R > before.B);
             Assert.True(after.B > after.R);
+        }
+
+        [Fact]
+        public void ClickOnMainViewPicksThroughTheDrawnViewAndTheCubeIsLit()
+        {
+            using (GameWindow win = new GameWindow(200, 200))
+            {
+                CGame game = new CGame(), expected = new CGame();
+                Camera3D cam = new Camera3D(20);
+                Vector3 cell = new Vector3(3, -3, -3);
+                expected.ProcessClick(cam.Pos, cell - cam.Pos);
+                Scene3D scene = new Scene3D(game, 0);
+                scene.InitView(200, 200);
+                scene.Render();
+                // Projects the cell's centre to a pixel and clicks there
+                Matrix4 proj;
+                GL.GetFloat(GetPName.ProjectionMatrix, out proj);
+                Vector4 c = Vector4.Transform(new Vector4(cell, 1), cam.GetMatrix() * proj);
+                int x = (int)Math.Round((c.X / c.W + 1) * 100), y = (int)Math.Round((1 - c.Y / c.W) * 100);
+                scene.MouseDown(true, x, y, 0);
+                scene.MouseUp(true, x, y, 0);
+                int nq, nt;
+                Assert.Equal(Board(expected, out nq, out nt), Board(game, out nq, out nt));
+                Assert.Equal(12, nq);
+
+                GL.Clear(ClearBufferMask.ColorBufferBit | ClearBufferMask.DepthBufferBit);
+                scene.Render();
+                byte[] px = new byte[200 * 200 * 4];
+                GL.ReadPixels(0, 0, 200, 200, PixelFormat.Rgba, PixelType.UnsignedByte, px);
+                int red = 0;
+                for (int i = 0; i < px.Length; i += 4)
+                    if (px[i + 1] == 0)
+                        red = Math.Max(red, px[i]);
+                // Ambient light alone (0.3 + 0.2) gives the red cube at alpha 160 at most 80.
+                Assert.True(red > 100, "red " + red);
+            }
         }
 
         [Fact]
