@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using OpenTK;
 
 namespace TKTest
@@ -80,10 +79,9 @@ namespace TKTest
         // With directions OpenGL uses - to the viewer
         public static V3 GetNormal(ref V3 a, ref V3 c, ref V3 b)
         {
-            // The names are swapped: cax holds b - a and cbx holds c - a.
-            double cax = b.X - a.X, cay = b.Y - a.Y, caz = b.Z - a.Z;	// b - a
-            double cbx = c.X - a.X, cby = c.Y - a.Y, cbz = c.Z - a.Z;	// c - a
-            V3 v = new V3(cay * cbz - caz * cby,caz * cbx - cax * cbz,cax * cby - cay * cbx);
+            double bax = b.X - a.X, bay = b.Y - a.Y, baz = b.Z - a.Z;	// b - a
+            double cax = c.X - a.X, cay = c.Y - a.Y, caz = c.Z - a.Z;	// c - a
+            V3 v = new V3(bay * caz - baz * cay,baz * cax - bax * caz,bax * cay - bay * cax);
             v.Norm();
             return v;
         }
