@@ -38,11 +38,11 @@ namespace TKTest
                 _d = 0.5;
             else if (_d < -0.5)
                 _d = -0.5;
-            double hsin = Math.Sqrt(1 - _d * _d);
+            double hcos = Math.Sqrt(1 - _d * _d);
             // Turns the pair of basis vectors _x and _y within their plane, keeping them
             // orthonormal.
-            Vector3 v = m_basis[_x] * (float)hsin - m_basis[_y] * (float)_d;
-            m_basis[_y] = m_basis[_y] * (float)hsin + m_basis[_x] * (float)_d;
+            Vector3 v = m_basis[_x] * (float)hcos - m_basis[_y] * (float)_d;
+            m_basis[_y] = m_basis[_y] * (float)hcos + m_basis[_x] * (float)_d;
             m_basis[_x] = v;
             SetView();
         }
@@ -81,8 +81,8 @@ namespace TKTest
         {
             // The camera looks at the point m_FLen ahead along its direction, which is also the
             // orbit center.
-            Vector3 dir = m_pos + m_basis[0] * (float)m_FLen;
-            m_view = Matrix4.LookAt(m_pos, dir, m_basis[2]);
+            Vector3 target = m_pos + m_basis[0] * (float)m_FLen;
+            m_view = Matrix4.LookAt(m_pos, target, m_basis[2]);
         }
     }
 }

@@ -60,13 +60,13 @@ namespace TKTest
 			// The step is clamped to [-0.5, 0.5] and used as the sine, so one call turns by at
 			// most 30 degrees; its cosine comes from sqrt(1 - s*s), e.g. 0.5 gives 0.866.
 			_d = Math.Min(0.5, Math.Max(-0.5, _d));
-			double d = Math.Sqrt(1 - _d * _d);
+			double hcos = Math.Sqrt(1 - _d * _d);
 			for (int i = 0; i < 4; ++i)
 			{
 				// Rows _x and _y are mixed through a temporary because row _x is overwritten last
 				// and its old value is still needed for row _y.
-				double sav = m_matr[_x, i] * d - m_matr[_y, i] * _d;
-				m_matr[_y, i] = m_matr[_x, i] * _d + m_matr[_y, i] * d;
+				double sav = m_matr[_x, i] * hcos - m_matr[_y, i] * _d;
+				m_matr[_y, i] = m_matr[_x, i] * _d + m_matr[_y, i] * hcos;
 				m_matr[_x, i] = sav;
 			}
 		}
