@@ -23,7 +23,7 @@ namespace TKTest
 	{
 		Matrix4 m_view;
 		double[,] m_matr;
-		double m_FLen;//D2
+		double m_FLen;
 		
 		public Camera4D()
 		{
@@ -70,7 +70,7 @@ namespace TKTest
 				m_matr[_x, i] = sav;
 			}
 		}
-		public void Scale(double _cf) //D2
+		public void Scale(double _cf)
 		{
 			// The factor is clamped to [-0.5, 0.5], so one call changes m_FLen by 0.5 to 1.5 times
 			// and never makes it zero or negative.
@@ -86,11 +86,11 @@ namespace TKTest
 					m_matr[r, c] = r == c ? 1 : 0;
 			// The rotations run before m_FLen is set and before Shift, so the shift follows the
 			// rotated view axis with the final length.
-			Rotate(0.4, 0, 3);//D2
-			Rotate(0.45, 1, 3);//D2
-			Rotate(0.5, 2, 3);//D2
-			m_FLen = 1e7;//D2
-			Shift(-1);//D2
+			Rotate(0.4, 0, 3);
+			Rotate(0.45, 1, 3);
+			Rotate(0.5, 2, 3);
+			m_FLen = 1e7;
+			Shift(-1);
 		}
 	}
 }
